@@ -69,7 +69,7 @@ namespace Config.Console
 				//Asssumes the usage.txt file is in the same location as the exe.
 				string assDir = AppDomain.CurrentDomain.BaseDirectory;
 				
-				using (StreamReader sr = new StreamReader(assDir+@"\usage.txt"))
+				using (StreamReader sr = new StreamReader(Path.Combine(assDir, "usage.txt")))
 				{ 
 					System.Console.WriteLine(sr.ReadToEnd());
 				}
