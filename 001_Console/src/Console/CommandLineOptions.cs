@@ -96,7 +96,7 @@ namespace Config.Console
 						{
 							throw new Exception("Invalid command line properties format.");
 						}
-						opts.Properties.Add(name, args[i]);
+						opts.Properties.Add(val, args[i]);
 						break;
 					default:
 						throw new Exception(string.Format("Unrecognised command line option: {0}",name));
