@@ -33,7 +33,7 @@ namespace Config.Core.Instructions
 
         public void Run(XDocument xDoc)
         {
-            IEnumerable<XElement> els = xDoc.XPathSelectElements(XPath);
+            IEnumerable<XElement> els = new List<XElement>(xDoc.XPathSelectElements(XPath));
 
             foreach(XElement el in els)
                 el.Remove();
