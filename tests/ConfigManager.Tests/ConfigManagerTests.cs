@@ -36,21 +36,22 @@ namespace ConfigManager.Tests
             return doc.ToString(SaveOptions.DisableFormatting);
         }
 
-        private static (string Out, string Err) Main(params string[] args)
+        private static (string Out, string Err, int Code) Main(params string[] args)
         {
             TextWriter stdout = Console.Out, stderr = Console.Error;
             StringWriter o = new StringWriter(), e = new StringWriter();
             Console.SetOut(o);
             Console.SetError(e);
+            int code;
             try { ConsoleDriver.Main(args); }
-            finally { Console.SetOut(stdout); Console.SetError(stderr); }
-            return (o.ToString(), e.ToString());
+            finally { Console.SetOut(stdout); Console.SetError(stderr); code = Environment.ExitCode; Environment.ExitCode = 0; }
+            return (o.ToString(), e.ToString(), code);
         }
 
         [Fact]
         public void NoArgumentsPrintsUsage()
         {
-            var (output, error) = Main();
+            var (output, error, _) = Main();
             Assert.Contains("/infile:FILE", output);
             Assert.Equal("", error);
         }
@@ -131,9 +132,10 @@ namespace ConfigManager.Tests
         public void MistakesPrintTheErrorAndTheUsage(string message, string instruction, params string[] args)
         {
             string inFile = Write("in.xml", $"<r><!-- #config# {instruction} xpath=\"/r\" --></r>");
-            var (output, error) = Main(Array.ConvertAll(args, arg => string.Format(arg, inFile)));
+            var (output, error, code) = Main(Array.ConvertAll(args, arg => string.Format(arg, inFile)));
             Assert.Equal("ConfigManager.Net error: " + message, error.Trim());
             Assert.Contains("/infile:FILE", output);
+            Assert.Equal(1, code);
         }
     }
 }

@@ -56,6 +56,7 @@ namespace Config.Console
 				
 			} catch(Exception ex) {
 				System.Console.Error.WriteLine("ConfigManager.Net error: " + ex.Message);
+				Environment.ExitCode = 1;
 				Usage();
 			}
 		}
