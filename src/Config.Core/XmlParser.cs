@@ -40,7 +40,7 @@ namespace Config.Core
 
         private IDictionary<string, string> _props = new Dictionary<string, string>();
 
-        #endregion Field
+        #endregion Fields
 
         #region Constructors
 
@@ -148,7 +148,7 @@ namespace Config.Core
             foreach (System.Text.RegularExpressions.Match m in coll)
             {
                 string name = m.Groups["name"].Value.Trim();
-                string value = m.Groups["val"].Value; ;
+                string value = m.Groups["val"].Value;
 
                 //Property Injection
                 foreach (string key in Props.Keys)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using System.Xml.Serialization;
 using System.IO;
 
 namespace Config.Core.Instructions
