@@ -66,14 +66,14 @@ namespace Config.Console
 			
 			for(int i=0; i < args.Length; i++)
 			{
-				int dcindex = args[i].IndexOf(":");
-				if (dcindex==-1)
+				int colonIndex = args[i].IndexOf(":");
+				if (colonIndex==-1)
 					throw new Exception(string.Format("Badly formed command line option :{0}",args[i]));
 				
-				string name = args[i].Substring(0, dcindex).ToLower();
+				string name = args[i].Substring(0, colonIndex).ToLower();
 				
-				dcindex++;
-				string val = args[i].Substring(dcindex, args[i].Length-dcindex);
+				colonIndex++;
+				string val = args[i].Substring(colonIndex, args[i].Length-colonIndex);
 				
 				switch(name)
 				{

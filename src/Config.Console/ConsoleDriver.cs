@@ -67,7 +67,7 @@ namespace Config.Console
 		public static void Usage()
 		{
 			try {
-				//Asssumes the usage.txt file is in the same location as the exe.
+				//Assumes the usage.txt file is in the same location as the exe.
 				string assDir = AppDomain.CurrentDomain.BaseDirectory;
 				
 				using (StreamReader sr = new StreamReader(Path.Combine(assDir, "usage.txt")))
