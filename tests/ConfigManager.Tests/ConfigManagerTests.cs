@@ -36,7 +36,7 @@ namespace ConfigManager.Tests
             return doc.ToString(SaveOptions.DisableFormatting);
         }
 
-        private static (string Out, string Err, int Code) Main(params string[] args)
+        private static (string Out, string Err, int Code) Run(params string[] args)
         {
             TextWriter stdout = Console.Out, stderr = Console.Error;
             StringWriter o = new StringWriter(), e = new StringWriter();
@@ -51,7 +51,7 @@ namespace ConfigManager.Tests
         [Fact]
         public void NoArgumentsPrintsUsage()
         {
-            var (output, error, _) = Main();
+            var (output, error, _) = Run();
             Assert.Contains("/infile:FILE", output);
             Assert.Equal("", error);
         }
@@ -100,7 +100,7 @@ namespace ConfigManager.Tests
         public void CmdlinePropertiesComeFromEachProp()
         {
             string inFile = Write("in.xml", "<r><a/><b/><!-- #config# set xpath=\"//a\" value=\"$(cmdline.host)\" --><!-- #config# set xpath=\"//b\" value=\"$(cmdline.port)\" --></r>");
-            Main("/infile:" + inFile, "/prop:host", "srv1", "/prop:port", "80");
+            Run("/infile:" + inFile, "/prop:host", "srv1", "/prop:port", "80");
             Assert.Equal("<r><a>srv1</a><b>80</b></r>", XDocument.Load(inFile).ToString(SaveOptions.DisableFormatting));
         }
 
@@ -109,7 +109,7 @@ namespace ConfigManager.Tests
         {
             string source = "<r><a /><!-- #config# set xpath=\"/r/a\" value=\"done\" --></r>";
             string inFile = Write("in.xml", source), outFile = Path.Combine(_dir, "out.xml");
-            Main("/infile:" + inFile, "/outfile:" + outFile);
+            Run("/infile:" + inFile, "/outfile:" + outFile);
             Assert.Equal(source, File.ReadAllText(inFile));
             Assert.Equal("<r><a>done</a></r>", XDocument.Load(outFile).ToString(SaveOptions.DisableFormatting));
         }
@@ -119,7 +119,7 @@ namespace ConfigManager.Tests
         {
             Write("inc/part.xml", "<part />");
             string inFile = Write("in.xml", "<r><!-- #config# insert file=\"part.xml\" --></r>");
-            Main("/infile:" + inFile, "/basedir:" + Path.Combine(_dir, "inc"));
+            Run("/infile:" + inFile, "/basedir:" + Path.Combine(_dir, "inc"));
             Assert.Equal("<r><part /></r>", XDocument.Load(inFile).ToString(SaveOptions.DisableFormatting));
         }
 
@@ -132,7 +132,7 @@ namespace ConfigManager.Tests
         public void MistakesPrintTheErrorAndTheUsage(string message, string instruction, params string[] args)
         {
             string inFile = Write("in.xml", $"<r><!-- #config# {instruction} xpath=\"/r\" --></r>");
-            var (output, error, code) = Main(Array.ConvertAll(args, arg => string.Format(arg, inFile)));
+            var (output, error, code) = Run(Array.ConvertAll(args, arg => string.Format(arg, inFile)));
             Assert.Equal("ConfigManager.Net error: " + message, error.Trim());
             Assert.Contains("/infile:FILE", output);
             Assert.Equal(1, code);
